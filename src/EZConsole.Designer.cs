@@ -160,9 +160,9 @@ namespace FreqEZ_Band_Decoder
             // FileConfigWatcher
             // 
             this.FileConfigWatcher.EnableRaisingEvents = true;
-            this.FileConfigWatcher.Filter = "EZConfig.xml";
+            this.FileConfigWatcher.Filter = System.IO.Path.GetFileName(this.strConfigXmlFilePath);
             this.FileConfigWatcher.NotifyFilter = System.IO.NotifyFilters.LastWrite;
-            this.FileConfigWatcher.Path = ".";
+            this.FileConfigWatcher.Path = this.strXmlFilePath;
             this.FileConfigWatcher.SynchronizingObject = this;
             this.FileConfigWatcher.Changed += new System.IO.FileSystemEventHandler(this.FileConfigWatcher_Changed);
             // 

@@ -1198,8 +1198,8 @@ namespace FreqEZ_Band_Decoder
                         }
                     }
                 }
+                Application.Exit();
             }
-            Application.Exit();
         }
 
         /// <summary>
@@ -2976,7 +2976,7 @@ namespace FreqEZ_Band_Decoder
             return true;
         }
 
-        public int GetIntegerFromString(string localString, string localStart, string localEnd)
+        public static int GetIntegerFromString(string localString, string localStart, string localEnd)
         {
             if (localString == null) return 200;
             localString = localString.Replace(" ", "");
@@ -2992,8 +2992,15 @@ namespace FreqEZ_Band_Decoder
         {
         }
 
+        // Take in the config file saved while the console runs
         private void FileConfigWatcher_Changed(object sender, FileSystemEventArgs e)
         {
+            gConfigXDocument = XDocument.Parse(ReadConfigXmlFile());
+            EZWin.SetConfigObjectAttributes(gConfigXDocument);
+            for (int loopGpioNr = 0; loopGpioNr <= 64; loopGpioNr++)
+            {
+                SetGpioConfigAttributes(gConfigXDocument, loopGpioNr);
+            }
         }
 
         private void rtbEZPackets_TextChanged(object sender, EventArgs e)

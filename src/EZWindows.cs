@@ -196,7 +196,7 @@ namespace FreqEZ_Band_Decoder
                 else
                     N1MMOuts[i] = "";
                 if (Convert.ToString(LocalXDocument).IndexOf("<N1MM2Source>") > 0 &&
-                    Convert.ToString(LocalXDocument).IndexOf("<FREQ" + Convert.ToString(i) + ">") > 0 &&
+                    Convert.ToString(LocalXDocument).IndexOf("<N1MM" + Convert.ToString(i) + ">") > 0 &&
                     LocalXDocument.Root.Element("N1MM2Source").Element("N1MM" + Convert.ToString(i)) != null)
                 {
                     N1MM2Outs[i] = (string)LocalXDocument.Root.Element("N1MM2Source").Element("N1MM" + Convert.ToString(i)).Value;
