@@ -44,12 +44,18 @@ namespace FreqEZ_Band_Decoder.Tests
         // Unchanged to keep the file; rpi: the RPi stand-in's options, null for none
         public ConsoleHost(Action<XElement> settings = null, string config = null, string rpi = null, bool writeSettings = true)
         {
-            if (writeSettings)
+            if (!writeSettings)
+            {
+                XElement savedSettings = XElement.Load(SettingsPath);
+                LogPort = (int)savedSettings.Element("FreqEZSetup").Element("EZIPPort");
+                RPiPort = (int)savedSettings.Element("RPi1").Element("RPi1IPPort");
+            }
+            else
             {
                 XDocument settingsXDocument = XDocument.Load(Path.Combine(Stubs, "FreqEZSettings.xml"));
                 settingsXDocument.Root.Element("FreqEZSetup").Element("EZIPPort").Value = LogPort.ToString();
                 settingsXDocument.Root.Element("FreqEZSetup").Element("OnConsoleClose").Value = "Keep";
-                foreach (XElement port in settingsXDocument.Root.Descendants().Where(element => element.Name.LocalName.EndsWith("IPPort")))
+                foreach (XElement port in settingsXDocument.Root.Descendants().Where(element => element.Name.LocalName.StartsWith("RPi") && element.Name.LocalName.EndsWith("IPPort")))
                     port.Value = RPiPort.ToString();
                 settings?.Invoke(settingsXDocument.Root);
                 settingsXDocument.Save(SettingsPath);
@@ -85,7 +91,7 @@ namespace FreqEZ_Band_Decoder.Tests
         public void StartRPi(string address, string options = "")
         {
             string[] args = new[] { address, RPiPort.ToString() }.Concat(options.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
-            Task.Run(() => RPiStandIn.Program.Main(args));
+            new Thread(() => RPiStandIn.Program.Main(args)) { IsBackground = true }.Start();
             Thread.Sleep(300);
         }
 
@@ -164,12 +170,18 @@ namespace FreqEZ_Band_Decoder.Tests
 
         public void AssertText(string name, string text, int milliseconds = 5000)
         {
-            Assert.True(WaitFor(() => Find(name).Text == text, milliseconds), name + " shows '" + Text(name) + "', not '" + text + "'");
+            Assert.True(WaitFor(() => Find(name).Text == text, milliseconds), name + " shows '" + Text(name) + "', not '" + text + "'" + PaneStart());
         }
 
         public void AssertPane(string part, int milliseconds = 5000)
         {
-            Assert.True(WaitFor(() => Find("rtbEZPackets").Text.Contains(part), milliseconds), "the packet pane lacks '" + part + "'");
+            Assert.True(WaitFor(() => Find("rtbEZPackets").Text.Contains(part), milliseconds), "the packet pane lacks '" + part + "'" + PaneStart());
+        }
+
+        string PaneStart()
+        {
+            string pane = Text("rtbEZPackets");
+            return "; messages: " + string.Join(" | ", Messages) + "; the packet pane begins:\n" + pane.Substring(0, Math.Min(pane.Length, 2000));
         }
 
         public void AssertMessage(string part)
