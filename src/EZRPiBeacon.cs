@@ -22,7 +22,9 @@ namespace FreqEZ_Band_Decoder
             using (StringReader s = new StringReader(xml))
             using (XmlReader reader = XmlReader.Create(s, settings))
             {
-                reader.MoveToContent();
+                // Other packets arrive on the same port, the console's own requests among them where the RPi address is local
+                try { reader.MoveToContent(); }
+                catch (XmlException) { return null; }
 
                 if (reader.Name == "EZRPiBeacon")
                 {

@@ -90,6 +90,11 @@ namespace FreqEZ_Band_Decoder.Tests
                 Thread.Sleep(700);
                 host.Click("btnRelay2");
                 host.AssertPane("FAIL de RPi#1 no request pkt response [EZ RPi 1] at 127.0.0.2");
+
+                // Its requests reached the console's own listener meanwhile; an RPi that comes back is heard
+                host.StartRPi("127.0.0.2");
+                host.Click("btnRelay3");
+                host.AssertText("btnRelay3", "M");
             }
         }
 
