@@ -22,6 +22,7 @@ namespace FreqEZ_Band_Decoder
         {
             gSettingsXDocument = XDocument.Load(strSettingsXmlFilePath);
             EZWin.SetSettingsObjectAttributes(gSettingsXDocument);
+
             this.Name = "EZSetup";
             this.Text = "Setup";
             this.StartPosition = FormStartPosition.Manual;
