@@ -36,8 +36,8 @@ namespace FreqEZ_Band_Decoder.Tests
         public Exception StartError;
         public readonly List<string> Messages = new List<string>();
         public string Answer = "Yes";
-        readonly List<Form> answered = new List<Form>();
-        volatile bool disposed;
+        static readonly List<Form> answered = new List<Form>();
+        static volatile ConsoleHost current;
         Thread uiThread;
 
         // settings: changes to the stubs/ settings; config: the config file's text, null for none (the console writes its default),
@@ -65,6 +65,16 @@ namespace FreqEZ_Band_Decoder.Tests
 
             // The RPi stand-in, with its command line options
             if (rpi != null) StartRPi("127.0.0.2", rpi);
+            current = this;
+        }
+
+        // One thread answers every message box, also those of consoles that earlier tests left
+        static ConsoleHost()
+        {
+            // The RPi stand-ins print every packet: not wanted in the test run's output
+            System.Console.SetOut(TextWriter.Null);
+            // Every console's listeners, timers and message boxes take pool threads; Mono starts with one per core
+            ThreadPool.SetMinThreads(64, 64);
             new Thread(AnswerMessageBoxes) { IsBackground = true }.Start();
         }
 
@@ -84,6 +94,7 @@ namespace FreqEZ_Band_Decoder.Tests
             uiThread.IsBackground = true;
             uiThread.Start();
             Assert.True(started.Wait(20000), "the console did not start");
+            if (show && StartError != null) throw new InvalidOperationException("the console did not start", StartError);
             if (!show && Console != null) Quiet();
             return this;
         }
@@ -199,9 +210,9 @@ namespace FreqEZ_Band_Decoder.Tests
             lock (Messages) return Messages.Any(message => message.Contains(part));
         }
 
-        void AnswerMessageBoxes()
+        static void AnswerMessageBoxes()
         {
-            while (!disposed)
+            while (true)
             {
                 Thread.Sleep(50);
                 Form[] forms;
@@ -209,12 +220,13 @@ namespace FreqEZ_Band_Decoder.Tests
                 catch (InvalidOperationException) { continue; }
                 foreach (Form box in forms.Where(form => form.GetType().Name == "MessageBoxForm" && form.IsHandleCreated && !answered.Contains(form)))
                 {
+                    ConsoleHost host = current;
                     answered.Add(box);
-                    lock (Messages) Messages.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                    lock (host.Messages) host.Messages.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                     box.BeginInvoke(new MethodInvoker(() =>
                     {
                         Button[] buttons = box.Controls.OfType<Button>().ToArray();
-                        (buttons.FirstOrDefault(button => button.Text == Answer) ?? buttons.First()).PerformClick();
+                        (buttons.FirstOrDefault(button => button.Text == host.Answer) ?? buttons.First()).PerformClick();
                     }));
                 }
             }
@@ -244,7 +256,6 @@ namespace FreqEZ_Band_Decoder.Tests
                 if (Console != null) Quiet();
             }
             catch (Exception) { }
-            finally { disposed = true; }
             Thread.Sleep(100);
         }
     }

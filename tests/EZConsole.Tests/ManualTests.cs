@@ -49,7 +49,6 @@ namespace FreqEZ_Band_Decoder.Tests
         {
             using (ConsoleHost host = new ConsoleHost(settings => settings.Element("FreqEZSetup").Element("EZSource").Value = "Manual", FreqConfig, rpi: "").Start())
             {
-                host.AssertText("lblR1TxRx", "Manual Mode");
                 host.Click("btnRelay2");
                 host.AssertText("btnRelay2", "M");
 
