@@ -96,8 +96,12 @@ namespace FreqEZ_Band_Decoder.Tests
             Assert.True(started.Wait(20000), "the console did not start");
             if (show && StartError != null) throw new InvalidOperationException("the console did not start", StartError);
             if (!show && Console != null) Quiet();
+            // The console's listeners bind their ports on pool threads, a little after the window shows
+            if (show) SpinWait.SpinUntil(() => IsBound(RPiPort) && IsBound(LogPort), 3000);
             return this;
         }
+
+        static bool IsBound(int port) => File.ReadAllText("/proc/net/udp").Contains("00000000:" + port.ToString("X4") + " ");
 
         public void StartRPi(string address, string options = "")
         {
@@ -168,7 +172,7 @@ namespace FreqEZ_Band_Decoder.Tests
             keyStates[(int)Keys.ControlKey] = (byte)(down ? 0x80 : 0);
         }
 
-        public bool WaitFor(Func<bool> condition, int milliseconds = 5000)
+        public bool WaitFor(Func<bool> condition, int milliseconds)
         {
             Stopwatch stopwatch = Stopwatch.StartNew();
             while (!Ui(condition))
@@ -179,12 +183,15 @@ namespace FreqEZ_Band_Decoder.Tests
             return true;
         }
 
-        public void AssertText(string name, string text, int milliseconds = 5000)
+        // Waits long enough for the keep-alive to resend: under Mono a cross-thread Invoke now and then waits for the next one
+        const int Patience = 12000;
+
+        public void AssertText(string name, string text, int milliseconds = Patience)
         {
             Assert.True(WaitFor(() => Find(name).Text == text, milliseconds), name + " shows '" + Text(name) + "', not '" + text + "'" + PaneStart());
         }
 
-        public void AssertPane(string part, int milliseconds = 5000)
+        public void AssertPane(string part, int milliseconds = Patience)
         {
             Assert.True(WaitFor(() => Find("rtbEZPackets").Text.Contains(part), milliseconds), "the packet pane lacks '" + part + "'" + PaneStart());
         }
@@ -200,7 +207,7 @@ namespace FreqEZ_Band_Decoder.Tests
             Stopwatch stopwatch = Stopwatch.StartNew();
             while (!MessagesContain(part))
             {
-                Assert.True(stopwatch.ElapsedMilliseconds < 5000, "no message box with '" + part + "' among: " + string.Join(" | ", Messages));
+                Assert.True(stopwatch.ElapsedMilliseconds < Patience, "no message box with '" + part + "' among: " + string.Join(" | ", Messages));
                 Thread.Sleep(50);
             }
         }

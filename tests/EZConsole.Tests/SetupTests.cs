@@ -23,7 +23,7 @@ namespace FreqEZ_Band_Decoder.Tests
                 newRPiPort = host.RPiPort + 1000;
                 host.Console.BeginInvoke(new MethodInvoker(() => ((Button)host.Find("BtnToSetup")).PerformClick()));
                 Form setup = null;
-                Assert.True(SpinWait.SpinUntil(() => (setup = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Name == "EZSetup" && form.Visible)) != null, 5000), "no Setup dialog");
+                Assert.True(SpinWait.SpinUntil(() => (setup = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Name == "EZSetup" && form.Visible && form.IsHandleCreated)) != null, 5000), "no Setup dialog");
 
                 setup.Invoke(new MethodInvoker(() =>
                 {
