@@ -71,7 +71,7 @@ namespace RPiStandIn
             Console.WriteLine("Sent to " + endPoint + ":\n" + packet);
         }
 
-        static string CheckSumMD5(string text)
+        public static string CheckSumMD5(string text)
         {
             using (MD5 md5Hash = MD5.Create())
             {

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
@@ -120,18 +117,12 @@ namespace FreqEZ_Band_Decoder.Tests
         // An EZRPiInfo packet from RPi 1, as a controller sends it
         public void SendRPiInfo(string bytes, string bits, string networkBytes = "****************", bool isTx = false, string checkSum = null, string version = "1.2.3")
         {
-            checkSum = checkSum ?? Md5(bytes + bits + "15" + (isTx ? "1" : "0"));
+            checkSum = checkSum ?? RPiStandIn.Program.CheckSumMD5(bytes + bits + "15" + (isTx ? "1" : "0"));
             XElement packet = new XElement("EZRPiInfo", new XElement("RPiNetName", "test"), new XElement("RPiNr", 1), new XElement("RadioNr", 1),
                 new XElement("RPiVersion", version), new XElement("PacketType", "request"), new XElement("AssignedBits", bits), new XElement("AssignedBytes", bytes),
                 new XElement("NetworkBytes", networkBytes), new XElement("BCDValue", 15), new XElement("IsTx", isTx), new XElement("CheckSumMD5", checkSum));
             byte[] data = Encoding.ASCII.GetBytes(packet.ToString());
             using (UdpClient client = new UdpClient()) client.Send(data, data.Length, "127.0.0.1", RPiPort);
-        }
-
-        static string Md5(string text)
-        {
-            using (MD5 md5Hash = MD5.Create())
-                return BitConverter.ToString(md5Hash.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLower();
         }
 
         // Listens where RPi 1 is, in place of a controller
