@@ -1871,8 +1871,8 @@ namespace FreqEZ_Band_Decoder
 
                         for (int loopGpioNr = OutputNrLow; loopGpioNr <= OutputNrHigh; loopGpioNr++)
                         {
-                            if (EZGpio[loopGpioNr].AssignedStatusByte == "1") EZGpio[loopGpioNr].RequestedStatusByteR1 = "*";
-                            else if (EZGpio[loopGpioNr].AssignedStatusByte == "2" && EZWin.SingleOpProfile == "SO2A" && currentRadioInfo.ActiveRadioNr == 1) EZGpio[loopGpioNr].RequestedStatusByteR2 = "*";
+                            if (EZGpio[loopGpioNr].AssignedStatusByte == "1" || EZGpio[loopGpioNr].AssignedStatusByte == "c") EZGpio[loopGpioNr].RequestedStatusByteR1 = "*";
+                            if ((EZGpio[loopGpioNr].AssignedStatusByte == "2" || EZGpio[loopGpioNr].AssignedStatusByte == "c") && EZWin.SingleOpProfile == "SO2A" && currentRadioInfo.ActiveRadioNr == 1) EZGpio[loopGpioNr].RequestedStatusByteR2 = "*";
                         }
 
                         // compute the new requested bytes from the antenna list
@@ -1911,8 +1911,8 @@ namespace FreqEZ_Band_Decoder
 
                         for (int loopGpioNr = OutputNrLow; loopGpioNr <= OutputNrHigh; loopGpioNr++)
                         {
-                            if (EZGpio[loopGpioNr].AssignedStatusByte == "2") EZGpio[loopGpioNr].RequestedStatusByteR2 = "*";
-                            else if (EZGpio[loopGpioNr].AssignedStatusByte == "1" && EZWin.SingleOpProfile == "SO2A" && currentRadioInfo.ActiveRadioNr == 2) EZGpio[loopGpioNr].RequestedStatusByteR1 = "*";
+                            if (EZGpio[loopGpioNr].AssignedStatusByte == "2" || EZGpio[loopGpioNr].AssignedStatusByte == "c") EZGpio[loopGpioNr].RequestedStatusByteR2 = "*";
+                            if ((EZGpio[loopGpioNr].AssignedStatusByte == "1" || EZGpio[loopGpioNr].AssignedStatusByte == "c") && EZWin.SingleOpProfile == "SO2A" && currentRadioInfo.ActiveRadioNr == 2) EZGpio[loopGpioNr].RequestedStatusByteR1 = "*";
                         }
 
                         for (string str = (EZWin.AntennaListR2); str.Length > 1; str = str.Substring(1 + str.IndexOf(",")))

@@ -68,16 +68,21 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J11: an active output holds its Constraint list off
+        // J11: an active output holds its Constraint list off, and the held output is not switched on at the next band
         [Fact]
         public void ConstraintHoldsOutputsOff()
         {
-            using (ConsoleHost host = new ConsoleHost(config: "<CONFIG><FREQSource><FREQ5>1400000-1450000,5,6</FREQ5></FREQSource>" +
+            using (ConsoleHost host = new ConsoleHost(config: "<CONFIG><FREQSource><FREQ3>700000-750000,3</FREQ3><FREQ5>1400000-1450000,5,6</FREQ5></FREQSource>" +
                 "<Constraints><Constraint5>6</Constraint5></Constraints></CONFIG>", rpi: "").Start())
             {
                 host.Log("TXFreq=1420000");
                 host.AssertText("btnRelay5", "r1");
                 host.AssertText("btnRelay6", "c");
+
+                // The reply to the new band, before a keep-alive would send the requests again
+                host.Log("TXFreq=710000");
+                host.WaitFor(() => host.Find("btnRelay3").Text == "r1" && host.Find("btnRelay6").Text != "c", 12000);
+                Assert.Equal("*", host.Text("btnRelay6"));
             }
         }
 
