@@ -36,7 +36,7 @@ namespace FreqEZ_Band_Decoder
             this.tbConfig.WordWrap = false;
             this.tbConfig.Visible = false;
             this.tbConfig.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            this.tbConfig.Bounds = new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height - 40);
+            this.tbConfig.Bounds = new Rectangle(0, 0, this.ClientSize.Width, 422);
             this.Controls.Add(this.tbConfig);
 
             // Console settings

@@ -34,6 +34,7 @@ namespace FreqEZ_Band_Decoder.Tests
                     setup.Controls.Find("RPi1IPPort", true)[0].Text = newRPiPort.ToString();
                     ((Button)setup.Controls.Find("btnConfig", true)[0]).PerformClick();
                     TextBox config = (TextBox)setup.Controls.Find("tbConfig", true)[0];
+                    Assert.True(config.Bottom <= setup.Controls.Find("btnSave", true)[0].Top, "the config text covers the Save button");
                     config.Text = config.Text.Replace(",5<", ",6<");
                     ((Button)setup.Controls.Find("btnSave", true)[0]).PerformClick();
                 }));
