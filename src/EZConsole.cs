@@ -144,6 +144,8 @@ namespace FreqEZ_Band_Decoder
             catch (XmlException e)
             {
                 MessageBox.Show(new Form { TopMost = true }, "Error reading FreqEZConfig.xml file.\r\n" + e.Message + "\r\nClose the FreqEZ Console and use a text editor to correct any XML formatting errors.\r\n\r\nIf all else fails, rename FreqEZConfig.xml to a .bak suffix and FreqEZ will create a new file for you with correct formatting.", "FreqEZ XML ERROR - syntax error in Config XML file!");
+                // The console cannot run without its config: close it
+                Environment.Exit(1);
             }
 
             return localFileBufferString;
@@ -248,6 +250,8 @@ namespace FreqEZ_Band_Decoder
             catch (XmlException e)
             {
                 MessageBox.Show(new Form { TopMost = true }, "Error reading FreqEZSettings.xml file.\r\n" + e.Message + "\r\nClose the FreqEZ Console and use a text editor to correct any XML formatting errors.\r\n\r\nIf all else fails, rename the FreqEZSettings.xml file to a .bak suffix and FreqEZ will create a new file for you with correct formatting.", "FreqEZ XML ERROR -  syntax error in Settings XML file!");
+                // The console cannot run without its settings: close it
+                Environment.Exit(1);
             }
 
             return localFileBufferString;
@@ -884,10 +888,10 @@ namespace FreqEZ_Band_Decoder
                         EZGpio[loopGpioNr].LabelBackColor = SystemColors.InactiveCaption;
                     }
 
-                    // Suspend the layout of the group box, console group and form
-                    this.arrGbEz[loopRPiNr].SuspendLayout();
-                    this.grpBoxConsole.SuspendLayout();
-                    this.SuspendLayout();
+                    // Resume the layout of the group box, console group and form
+                    this.arrGbEz[loopRPiNr].ResumeLayout();
+                    this.grpBoxConsole.ResumeLayout();
+                    this.ResumeLayout();
                 }  // end loopRPiNr
 
 
@@ -1191,10 +1195,12 @@ namespace FreqEZ_Band_Decoder
                             // We just need agiven RPi controller's IP Address..
                             string TmpProposedPacketData = "<? xml version = \"1.0\" encoding = \"utf-8\" ?>\r\n" + tmpProposedPacketFormat.ToString();
                             Byte[] sendBytes = Encoding.ASCII.GetBytes(TmpProposedPacketData);
-                            UdpClient clientForSettings = new UdpClient();
-                            clientForSettings.Send(sendBytes, sendBytes.Length, EZRPi[loopRPiNr].IPAddress, Convert.ToInt32(EZRPi[loopRPiNr].IPPort));
-                            clientForSettings.Close();
-                            clientForSettings.Dispose();
+                            using (UdpClient clientForSettings = new UdpClient())
+                            {
+                                clientForSettings.Send(sendBytes, sendBytes.Length, EZRPi[loopRPiNr].IPAddress, Convert.ToInt32(EZRPi[loopRPiNr].IPPort));
+                                clientForSettings.Close();
+                                clientForSettings.Dispose();
+                            }
                         }
                     }
                 }
@@ -1285,7 +1291,11 @@ namespace FreqEZ_Band_Decoder
                     }
                     EZRPi[thisRPiNr].ErrorCount++;
                 }
-            });
+            }).ContinueWith(task =>
+            {
+                // Give an error message when a socket conflict or an unexpected error stops the listener
+                MessageBox.Show(new Form { TopMost = true }, "FreqEZ stopped listening for RPi controller packets on port " + localIPPort + ".\r\n\r\nError Message = " + task.Exception.InnerException.ToString(), "UNEXPECTED FreqEZ ERROR!", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         //  This function processes incoming FreqEZRPi Beacon packets
@@ -1848,10 +1858,10 @@ namespace FreqEZ_Band_Decoder
                 }
             }
 
-            // First, loop through the four possible RPi controllers and leave IF an RPi Controller is not enabled...
+            // First, loop through the four possible RPi controllers and skip an RPi Controller that is not enabled...
             for (byte loopRPiNr = 1; loopRPiNr <= 4; loopRPiNr++)
             {
-                if (!EZRPi[loopRPiNr].IsEnabled) return;
+                if (!EZRPi[loopRPiNr].IsEnabled) continue;
 
                 int OutputNrLow = 16 * loopRPiNr - 15;
                 int OutputNrHigh = 16 * loopRPiNr;
@@ -2162,7 +2172,7 @@ namespace FreqEZ_Band_Decoder
             for (byte loopRPiNr = 1; loopRPiNr <= 4; loopRPiNr++)
             {
                 // At the EZRPi Group level, do this only if IsEnabled
-                if (EZRPi[loopRPiNr] == null || EZRPi[loopRPiNr].IsEnabled == false) return;
+                if (EZRPi[loopRPiNr] == null || EZRPi[loopRPiNr].IsEnabled == false) continue;
 
                 // This is the initial blanking process, reset before each use
                 EZRPi[loopRPiNr].RequestedStatusBytes = "";
@@ -2205,10 +2215,12 @@ namespace FreqEZ_Band_Decoder
                     // We just need agiven RPi controller's IP Address..
                     string TmpProposedPacketData = "<? xml version = \"1.0\" encoding = \"utf-8\" ?>\r\n" + tmpProposedPacketFormat.ToString();
                     Byte[] sendBytes = Encoding.ASCII.GetBytes(TmpProposedPacketData);
-                    UdpClient clientForSettings = new UdpClient();
-                    clientForSettings.Send(sendBytes, sendBytes.Length, EZRPi[loopRPiNr].IPAddress, Convert.ToInt32(EZRPi[loopRPiNr].IPPort));
-                    clientForSettings.Close();
-                    clientForSettings.Dispose();
+                    using (UdpClient clientForSettings = new UdpClient())
+                    {
+                        clientForSettings.Send(sendBytes, sendBytes.Length, EZRPi[loopRPiNr].IPAddress, Convert.ToInt32(EZRPi[loopRPiNr].IPPort));
+                        clientForSettings.Close();
+                        clientForSettings.Dispose();
+                    }
 
                     // Update the console based on the sent packet
                     uint rpiSentPacketCount = 0;
@@ -2307,27 +2319,27 @@ namespace FreqEZ_Band_Decoder
                     {
                         if ((EZWin.SingleOpProfile == "SO1O") | (EZWin.SingleOpProfile == "SO2A" && currentRadioInfo.ActiveRadioNr == 1) | (EZWin.SingleOpProfile == "SO2B"))
                         {
-                            lblR1TxRx.ForeColor = Color.Blue;
-                            lblR1TxRx.BackColor = EZGpioOutput.NormalOnColorR1;
                             lblR1TxRx.Invoke(new MethodInvoker(() =>
                             {
+                                lblR1TxRx.ForeColor = Color.Blue;
+                                lblR1TxRx.BackColor = EZGpioOutput.NormalOnColorR1;
                                 lblR1TxRx.Text = "R1";
                             }));
                         }
                         else
                         {
-                            lblR1TxRx.BackColor = SystemColors.GradientInactiveCaption;
                             lblR1TxRx.Invoke(new MethodInvoker(() =>
                             {
+                                lblR1TxRx.BackColor = SystemColors.GradientInactiveCaption;
                                 lblR1TxRx.Text = "r1";
                             }));
                         }
 
                         if (lblR1TxRx.Text == "R1" && EZWin.SingleOpProfile != "SO2B")
                         {
-                            lblR2TxRx.BackColor = SystemColors.GradientInactiveCaption;
                             lblR2TxRx.Invoke(new MethodInvoker(() =>
                             {
+                                lblR2TxRx.BackColor = SystemColors.GradientInactiveCaption;
                                 lblR2TxRx.Text = "r2";
                             }));
                         }
@@ -2338,27 +2350,27 @@ namespace FreqEZ_Band_Decoder
                     {
                         if (EZWin.SingleOpProfile == "SO2B" | (EZWin.SingleOpProfile == "SO2A" && currentRadioInfo.ActiveRadioNr == 2))
                         {
-                            lblR2TxRx.ForeColor = Color.Blue;
-                            lblR2TxRx.BackColor = EZGpioOutput.NormalOnColorR2;
                             lblR2TxRx.Invoke(new MethodInvoker(() =>
                             {
+                                lblR2TxRx.ForeColor = Color.Blue;
+                                lblR2TxRx.BackColor = EZGpioOutput.NormalOnColorR2;
                                 lblR2TxRx.Text = "R2";
                             }));
                         }
                         else
                         {
-                            lblR2TxRx.BackColor = SystemColors.GradientInactiveCaption;
                             lblR2TxRx.Invoke(new MethodInvoker(() =>
                             {
+                                lblR2TxRx.BackColor = SystemColors.GradientInactiveCaption;
                                 lblR2TxRx.Text = "r2";
                             }));
                         }
 
                         if (lblR2TxRx.Text == "R2" && EZWin.SingleOpProfile != "SO2B")
                         {
-                            lblR1TxRx.BackColor = SystemColors.GradientInactiveCaption;
                             lblR1TxRx.Invoke(new MethodInvoker(() =>
                             {
+                                lblR1TxRx.BackColor = SystemColors.GradientInactiveCaption;
                                 lblR1TxRx.Text = "r1";
                             }));
                         }
@@ -2438,7 +2450,7 @@ namespace FreqEZ_Band_Decoder
                                     arrBtnEz[outputNr].Text = "{J}";
                                 }));
                             }
-                            else if (EZGpio[outputNr].AssignedStatusByte == "K" && EZRPi[1].RcvdIsTx && currentRadioInfo.ActiveRadioNr == 2)
+                            else if (EZGpio[outputNr].AssignedStatusByte == "K" && EZRPi[thisRPiNr].RcvdIsTx && currentRadioInfo.ActiveRadioNr == 2)
                             {
                                 arrBtnEz[outputNr].Invoke(new MethodInvoker(() =>
                                 {
@@ -2909,7 +2921,7 @@ namespace FreqEZ_Band_Decoder
             // Keep the old checksum, to detect whether this packet is only a keep-alive
             string TmpLocalCheckSumMD5 = EZRPi[localRPiNr].CalculatedCheckSumMD5;
 
-            string tmpMD5Calculation = EZRPi[localRPiNr].RequestedStatusBytes + EZRPi[localRPiNr].RequestedRelayBits + EZRPi[localRPiNr].SentBCDValue.ToString();
+            string tmpMD5Calculation = EZRPi[localRPiNr].RequestedStatusBytes + EZRPi[localRPiNr].RequestedRelayBits + EZRPi[localRPiNr].RcvdBCDValue.ToString();
 
             if (EZRPi[localRPiNr].RcvdIsTx) tmpMD5Calculation += "1";
             else tmpMD5Calculation += "0";
@@ -2946,11 +2958,8 @@ namespace FreqEZ_Band_Decoder
            
             if (EZRPi[localRPiNr].AssignedBits.Count() != 16) 
             {
-                if (EZRPi[localRPiNr].AssignedBits == null || EZRPi[localRPiNr].RcvdBCDValue < 0 || EZRPi[localRPiNr].RcvdBCDValue > 15)
-                {
-                    MessageBox.Show(new Form { TopMost = true }, "IsRPiCheckSumValid - RPi #" + localRPiNr.ToString() + "r" + localRadioNr.ToString() + ". Out of Range value for AssignedBits.Length()", "EZRPi.IsCheckSumMD5Valid:  Problem calculating Checksum");
-                    return false;
-                }
+                MessageBox.Show(new Form { TopMost = true }, "IsRPiCheckSumValid - RPi #" + localRPiNr.ToString() + "r" + localRadioNr.ToString() + ". Out of Range value for AssignedBits.Length()", "EZRPi.IsCheckSumMD5Valid:  Problem calculating Checksum");
+                return false;
             }
 
             else

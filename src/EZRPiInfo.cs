@@ -45,7 +45,9 @@ namespace FreqEZ_Band_Decoder
                     newInfo.RcvdPacketUTCR1 = DateTime.UtcNow;
                     newInfo.RcvdPacketUTCR2 = newInfo.RcvdPacketUTCR1;
 
-                    while (reader.Read())
+                    // ReadElementContentAs... moves on to the next node, which may be the next element
+                    reader.Read();
+                    while (!reader.EOF)
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
@@ -84,8 +86,12 @@ namespace FreqEZ_Band_Decoder
                                 case "CheckSumMD5":
                                     newInfo.CheckSumMD5 = reader.ReadElementContentAsString();
                                     break;
+                                default:
+                                    reader.Read();
+                                    break;
                             }
                         }
+                        else reader.Read();
                     }
                 }
             }

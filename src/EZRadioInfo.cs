@@ -85,7 +85,9 @@ namespace FreqEZ_Band_Decoder
                 {
                     newRadio = new EZRadioInfo();
 
-                    while (reader.Read())
+                    // ReadElementContentAs... moves on to the next node, which may be the next element
+                    reader.Read();
+                    while (!reader.EOF)
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
@@ -125,8 +127,7 @@ namespace FreqEZ_Band_Decoder
                                             }
                                             break;
                                         case "FRStack":
-                                            if (newRadio.RadioNr < 1 | newRadio.RadioNr > 2 |
-                                                newRadio.ActiveRadioNr < 1 | newRadio.ActiveRadioNr > 2)
+                                            if (newRadio.RadioNr < 1 | newRadio.RadioNr > 2)
                                             {
                                                 newRadio.RadioNr = 0;
                                                 newRadio.ActiveRadioNr = 0;
@@ -192,7 +193,7 @@ namespace FreqEZ_Band_Decoder
                                     break;
                                 case "ActiveRadioNr":
                                     newRadio.ActiveRadioNr = (byte)reader.ReadElementContentAsInt();
-                                    if (newRadio.RadioNr < 1 | newRadio.RadioNr > 2)
+                                    if (newRadio.ActiveRadioNr < 1 | newRadio.ActiveRadioNr > 2)
                                     {
                                         {
                                             newRadio.ActiveRadioNr = 1;
@@ -223,11 +224,12 @@ namespace FreqEZ_Band_Decoder
                                 default:
                                     if (newRadio.app == null)
                                         newRadio.app = "unknown";
+                                    reader.Read();
                                     break;
 
                             }
                         }
-
+                        else reader.Read();
                     }
                 }
             }

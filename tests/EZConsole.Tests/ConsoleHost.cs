@@ -115,13 +115,13 @@ namespace FreqEZ_Band_Decoder.Tests
         }
 
         // An EZRPiInfo packet from RPi 1, as a controller sends it
-        public void SendRPiInfo(string bytes, string bits, string networkBytes = "****************", bool isTx = false, string checkSum = null, string version = "1.2.3")
+        public void SendRPiInfo(string bytes, string bits, string networkBytes = "****************", bool isTx = false, string checkSum = null, string version = "1.2.3", bool compact = false)
         {
             checkSum = checkSum ?? RPiStandIn.Program.CheckSumMD5(bytes + bits + "15" + (isTx ? "1" : "0"));
             XElement packet = new XElement("EZRPiInfo", new XElement("RPiNetName", "test"), new XElement("RPiNr", 1), new XElement("RadioNr", 1),
                 new XElement("RPiVersion", version), new XElement("PacketType", "request"), new XElement("AssignedBits", bits), new XElement("AssignedBytes", bytes),
                 new XElement("NetworkBytes", networkBytes), new XElement("BCDValue", 15), new XElement("IsTx", isTx), new XElement("CheckSumMD5", checkSum));
-            byte[] data = Encoding.ASCII.GetBytes(packet.ToString());
+            byte[] data = Encoding.ASCII.GetBytes(packet.ToString(compact ? SaveOptions.DisableFormatting : SaveOptions.None));
             using (UdpClient client = new UdpClient()) client.Send(data, data.Length, "127.0.0.1", RPiPort);
         }
 

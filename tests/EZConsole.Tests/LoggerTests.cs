@@ -1,4 +1,7 @@
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
 
@@ -25,6 +28,28 @@ namespace FreqEZ_Band_Decoder.Tests
                 host.Log("TXFreq=710000");
                 host.AssertText("btnRelay3", "r1");
                 host.AssertText("btnRelay5", "*");
+
+                // FRStack sends RadioNr before ActiveRadioNr
+                host.Log("app=FRStack", "TXFreq=1420000");
+                host.AssertText("btnRelay5", "r1");
+
+                // A packet without whitespace between its elements
+                byte[] compact = Encoding.ASCII.GetBytes("<RadioInfo><app>N1MM</app><RadioNr>1</RadioNr><TXFreq>710000</TXFreq></RadioInfo>");
+                using (UdpClient client = new UdpClient()) client.Send(compact, compact.Length, "127.0.0.1", host.LogPort);
+                host.AssertText("btnRelay3", "r1");
+            }
+        }
+
+        // J2: an RPi behind a disabled one gets its requests
+        [Fact]
+        public void AutoFreqRequestsFromRPiBehindDisabledOne()
+        {
+            using (ConsoleHost host = new ConsoleHost(settings => settings.Element("RPi3").Element("RPi3IsEnabled").Value = "true",
+                "<CONFIG><FREQSource><FREQ5>1400000-1450000,5,35</FREQ5></FREQSource></CONFIG>", rpi: "").Start())
+            {
+                host.StartRPi("127.0.0.4");
+                host.Log("TXFreq=1420000");
+                host.AssertText("btnRelay35", "r1");
             }
         }
 
@@ -74,17 +99,23 @@ namespace FreqEZ_Band_Decoder.Tests
         [Fact]
         public void SO2BRequestsBothRadios()
         {
-            using (ConsoleHost host = new ConsoleHost(Setup("SingleOpProfile", "SO2B"), SO2RConfig, rpi: "").Start())
+            // The radio labels are painted on the window's own thread
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
             {
-                host.Log("TXFreq=1420000");
-                host.AssertText("btnRelay5", "r1");
+                using (ConsoleHost host = new ConsoleHost(Setup("SingleOpProfile", "SO2B"), SO2RConfig, rpi: "").Start())
+                {
+                    host.Log("TXFreq=1420000");
+                    host.AssertText("btnRelay5", "r1");
 
-                host.Log("TXFreq=710000", "RadioNr=2", "ActiveRadioNr=2");
-                host.AssertText("btnRelay8", "r2");
-                host.AssertText("btnRelay5", "r1");
-                host.AssertText("lblR1TxRx", "R1");
-                host.AssertText("lblR2TxRx", "R2");
+                    host.Log("TXFreq=710000", "RadioNr=2", "ActiveRadioNr=2");
+                    host.AssertText("btnRelay8", "r2");
+                    host.AssertText("btnRelay5", "r1");
+                    host.AssertText("lblR1TxRx", "R1");
+                    host.AssertText("lblR2TxRx", "R2");
+                }
             }
+            finally { Control.CheckForIllegalCrossThreadCalls = false; }
         }
 
         // J4: SO2A follows the active radio

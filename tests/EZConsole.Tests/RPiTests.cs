@@ -22,6 +22,10 @@ namespace FreqEZ_Band_Decoder.Tests
                 for (int outputNr = 1; outputNr <= expected.Length; outputNr++)
                     host.AssertText("btnRelay" + outputNr, expected[outputNr - 1]);
                 host.AssertText("lblTx1", "TX");
+
+                // A packet without whitespace between its elements
+                host.SendRPiInfo("**1*************", "0010000000000000", compact: true);
+                host.AssertText("btnRelay3", "r1");
             }
         }
 
@@ -37,6 +41,22 @@ namespace FreqEZ_Band_Decoder.Tests
                 host.SendRPiInfo("*1**************", "0100000000000000");
                 Thread.Sleep(1000);
                 Assert.Equal("*", host.Text("btnRelay2"));
+            }
+            using (ConsoleHost host = new ConsoleHost(config: FreqConfig).Start())
+            {
+                host.SendRPiInfo("*1**************", "0100");
+                host.AssertMessage("Out of Range value for AssignedBits.Length()");
+            }
+        }
+
+        // J5: a packet that cannot be processed gives a message
+        [Fact]
+        public void UnprocessablePacketGivesMessage()
+        {
+            using (ConsoleHost host = new ConsoleHost(config: FreqConfig).Start())
+            {
+                host.SendRPiInfo("*1**************", "0100000000000000", networkBytes: "****");
+                host.AssertMessage("UNEXPECTED FreqEZ ERROR!");
             }
         }
 

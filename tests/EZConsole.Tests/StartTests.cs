@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -46,17 +47,23 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J1: malformed XML gives the error message
+        // J1: malformed XML gives the error message, then the program closes without a crash
         [Fact]
         public void MalformedSettingsGiveErrorMessage()
         {
-            using (ConsoleHost host = new ConsoleHost(config: "<CONFIG />"))
+            using (new ConsoleHost(config: "<CONFIG />"))
             {
                 File.WriteAllText(ConsoleHost.SettingsPath, "<SETTINGS><FreqEZConsole>");
-                host.Start(show: false);
+                ProcessStartInfo startInfo = new ProcessStartInfo("mono", "EZWindows.exe") { WorkingDirectory = ConsoleHost.Folder, UseShellExecute = false, RedirectStandardError = true };
+                using (Process console = Process.Start(startInfo))
+                {
+                    // Its user answers the message box
+                    ProcessStartInfo answer = new ProcessStartInfo("xdotool", "search --sync --name \"syntax error in Settings XML file\" windowfocus --sync key Return") { UseShellExecute = false };
+                    using (Process xdotool = Process.Start(answer)) Assert.True(xdotool.WaitForExit(20000), "no message box");
 
-                host.AssertMessage("syntax error in Settings XML file");
-                Assert.NotNull(host.StartError);
+                    Assert.True(console.WaitForExit(20000), "the program did not close");
+                    Assert.DoesNotContain("Unhandled Exception", console.StandardError.ReadToEnd());
+                }
             }
         }
 
