@@ -15,7 +15,7 @@ namespace FreqEZ_Band_Decoder.Tests
 
         static System.Action<XElement> Setup(string name, string value) => settings => settings.Element("FreqEZSetup").Element(name).Value = value;
 
-        // J2: the frequency picks the FREQSource outputs of the default config, which the RPi then reports
+        // The frequency picks the FREQSource outputs of the default config, which the RPi then reports
         [Fact]
         public void AutoFreqRequestsMatchingOutputs()
         {
@@ -40,7 +40,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J2: an RPi behind a disabled one gets its requests
+        // An RPi behind a disabled one gets its requests
         [Fact]
         public void AutoFreqRequestsFromRPiBehindDisabledOne()
         {
@@ -63,7 +63,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J3: the antenna number picks the N1MMSource list; the aux antenna output is marked N
+        // The antenna number picks the N1MMSource list; the aux antenna output is marked N
         [Fact]
         public void AutoN1MMRequestsAntennaList()
         {
@@ -80,7 +80,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J3: radio 2 reads N1MM2Source, whose entries need no FREQ entry of the same number
+        // Radio 2 reads N1MM2Source, whose entries need no FREQ entry of the same number
         [Fact]
         public void AutoN1MMRadio2ReadsN1MM2Source()
         {
@@ -95,7 +95,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J4: SO2B keeps radio 1's outputs beside radio 2's
+        // SO2B keeps radio 1's outputs beside radio 2's
         [Fact]
         public void SO2BRequestsBothRadios()
         {
@@ -118,7 +118,7 @@ namespace FreqEZ_Band_Decoder.Tests
             finally { Control.CheckForIllegalCrossThreadCalls = false; }
         }
 
-        // J4: SO2A follows the active radio
+        // SO2A follows the active radio
         [Fact]
         public void SO2AFollowsActiveRadio()
         {
@@ -134,7 +134,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J10: a typed {IsTx} label follows the controller's IsTx, and the label is kept in the settings
+        // A typed {IsTx} label follows the controller's IsTx, and the label is kept in the settings
         [Fact]
         public void TxMacroLabelFollowsTransmit()
         {
@@ -150,7 +150,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J10: an {IsR2} label follows the active radio
+        // An {IsR2} label follows the active radio
         [Fact]
         public void RadioMacroLabelFollowsActiveRadio()
         {
@@ -168,7 +168,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J12: keep-alive lines before and after the first logger packet
+        // Keep-alive lines before and after the first logger packet
         [Fact]
         public void KeepAliveWaitsThenPings()
         {

@@ -6,7 +6,7 @@ namespace FreqEZ_Band_Decoder.Tests
     {
         const string FreqConfig = "<CONFIG><FREQSource><FREQ5>1400000-1450000,5</FREQ5></FREQSource></CONFIG>";
 
-        // J8: a click makes the output M and clears the group's other M; Ctrl-clicks cycle ON, OFF and none
+        // A click makes the output M and clears the group's other M; Ctrl-clicks cycle ON, OFF and none
         [Fact]
         public void ClickSetsManualAndCtrlClickCycles()
         {
@@ -29,7 +29,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J8: a MANUALPLUSSource entry switches its listed outputs with one click
+        // A MANUALPLUSSource entry switches its listed outputs with one click
         [Fact]
         public void ManualPlusSwitchesListedOutputs()
         {
@@ -43,7 +43,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J8: EZSource Manual makes the whole console manual: its groups cannot go back to Auto
+        // EZSource Manual makes the whole console manual: its groups cannot go back to Auto
         [Fact]
         public void ManualSourceLocksConsoleManual()
         {
@@ -58,7 +58,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J9: the group's source button goes back to the console's source and clears its M outputs
+        // The group's source button goes back to the console's source and clears its M outputs
         [Fact]
         public void AutoManualButtonTogglesGroup()
         {

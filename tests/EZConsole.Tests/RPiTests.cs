@@ -10,7 +10,7 @@ namespace FreqEZ_Band_Decoder.Tests
     {
         const string FreqConfig = "<CONFIG><FREQSource><FREQ5>1400000-1450000,5</FREQ5></FREQSource></CONFIG>";
 
-        // J5: each assigned state is painted; outputs in use elsewhere show x; the TX label follows IsTx
+        // Each assigned state is painted; outputs in use elsewhere show x; the TX label follows IsTx
         [Fact]
         public void StatusPacketPaintsAssignedStates()
         {
@@ -29,7 +29,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J5: a bad checksum gives its message and the listener stops
+        // A bad checksum gives its message and the listener stops
         [Fact]
         public void BadChecksumStopsListener()
         {
@@ -49,7 +49,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J5: a packet that cannot be processed gives a message
+        // A packet that cannot be processed gives a message
         [Fact]
         public void UnprocessablePacketGivesMessage()
         {
@@ -60,7 +60,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J6: a beacon from an RPi that is not enabled asks for action; one from an enabled RPi does not
+        // A beacon from an RPi that is not enabled asks for action; one from an enabled RPi does not
         [Fact]
         public void BeaconFromUnknownRPiAsksForAction()
         {
@@ -76,7 +76,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J7: the RPi's BCD value picks the BCDSource list
+        // The RPi's BCD value picks the BCDSource list
         [Fact]
         public void AutoBcdRequestsBcdList()
         {
@@ -88,7 +88,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J11: an active output holds its Constraint list off, and the held output is not switched on at the next band
+        // An active output holds its Constraint list off, and the held output is not switched on at the next band
         [Fact]
         public void ConstraintHoldsOutputsOff()
         {
@@ -106,7 +106,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J13: an RPi that does not answer gives the FAIL line
+        // An RPi that does not answer gives the FAIL line
         [Fact]
         public void SilentRPiGivesFailLine()
         {
@@ -123,7 +123,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J14: the prompt asks; De-activate sends the all-off update packet
+        // The prompt asks; De-activate sends the all-off update packet
         [Fact]
         public void CloseWithDeactivateSendsAllOff()
         {
@@ -139,7 +139,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J14: Keep sends nothing; statuses, labels, sources, size, place and RPi versions are saved
+        // Keep sends nothing; statuses, labels, sources, size, place and RPi versions are saved
         [Fact]
         public void CloseWithKeepSavesConsoleState()
         {

@@ -12,7 +12,7 @@ namespace FreqEZ_Band_Decoder.Tests
     {
         const string FreqConfig = "<CONFIG><FREQSource><FREQ5>1400000-1450000,5</FREQ5></FREQSource></CONFIG>";
 
-        // J15: SETUP saves, the dialog edits settings and config, and the console restarts with them
+        // SETUP saves, the dialog edits settings and config, and the console restarts with them
         [Fact]
         public void SetupEditsSettingsAndConfig()
         {
@@ -59,7 +59,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J19: a config file saved while the console runs is used from the next packet on
+        // A config file saved while the console runs is used from the next packet on
         [Fact]
         public void SavedConfigIsTakenIn()
         {

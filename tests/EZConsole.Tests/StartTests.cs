@@ -10,7 +10,7 @@ namespace FreqEZ_Band_Decoder.Tests
 {
     public class StartTests
     {
-        // J1: missing files are written with their defaults after a notice each
+        // Missing files are written with their defaults after a notice each
         [Fact]
         public void MissingFilesAreWrittenWithDefaults()
         {
@@ -28,7 +28,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J1: an older settings file gains its missing elements
+        // An older settings file gains its missing elements
         [Fact]
         public void OlderSettingsFileGainsMissingElements()
         {
@@ -47,7 +47,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J1: malformed XML gives the error message, then the program closes without a crash
+        // Malformed XML gives the error message, then the program closes without a crash
         [Fact]
         public void MalformedSettingsGiveErrorMessage()
         {
@@ -67,7 +67,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J1: one group box per enabled RPi, with its buttons and labels, at the saved size and place, version in the title
+        // One group box per enabled RPi, with its buttons and labels, at the saved size and place, version in the title
         [Fact]
         public void WindowShowsEnabledRPiGroups()
         {
@@ -89,7 +89,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J16: Help without the PDF gives its message
+        // Help without the PDF gives its message
         [Fact]
         public void HelpWithoutPdfGivesMessage()
         {
@@ -101,7 +101,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J17: Ctrl-click on the packet pane copies its text
+        // Ctrl-click on the packet pane copies its text
         [Fact]
         public void CtrlClickCopiesPacketPane()
         {
@@ -117,7 +117,7 @@ namespace FreqEZ_Band_Decoder.Tests
             }
         }
 
-        // J18: two rows in a tall window, the pane beside them; size and place kept for the next start
+        // Two rows in a tall window, the pane beside them; size and place kept for the next start
         [Fact]
         public void ResizeAndMoveAreKept()
         {
