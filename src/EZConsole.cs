@@ -58,7 +58,7 @@ namespace FreqEZ_Band_Decoder
 
         public bool isEZConsoleFormShown;
 
-        public uint sizeFreqArray = (uint)64;
+        public uint sizeFreqArray = 64;
 
         public EZConsole()
         {
@@ -687,12 +687,12 @@ namespace FreqEZ_Band_Decoder
 
             if (tmpXmlSettingsOrConfigString.IndexOf("<Label" + Convert.ToString(localGpioNr) + ">") >= 0)
             {
-                EZGpio[localGpioNr].labelText = (string)localXDocument.Root.Descendants("Label" + Convert.ToString(localGpioNr)).First().Value;
+                EZGpio[localGpioNr].labelText = localXDocument.Root.Descendants("Label" + Convert.ToString(localGpioNr)).First().Value;
             }
             else { EZGpio[localGpioNr].labelText = "-"; }
             if (tmpXmlSettingsOrConfigString.IndexOf("<Status" + Convert.ToString(localGpioNr) + ">") >= 0)
             {
-                EZGpio[localGpioNr].buttonChar = (string)localXDocument.Root.Descendants("Status" + Convert.ToString(localGpioNr)).First().Value;
+                EZGpio[localGpioNr].buttonChar = localXDocument.Root.Descendants("Status" + Convert.ToString(localGpioNr)).First().Value;
             }
             else { EZGpio[localGpioNr].buttonChar = "*"; }
 
@@ -739,7 +739,7 @@ namespace FreqEZ_Band_Decoder
             // Parse the constraints portion of the config file for this output
             if (tmpXmlSettingsOrConfigString.IndexOf("<Constraint" + Convert.ToString(localGpioNr) + ">") > 0)
             {
-                EZGpio[localGpioNr].Constraints = (string)localXDocument.Root.Descendants("Constraint" + Convert.ToString(localGpioNr)).First().Value;
+                EZGpio[localGpioNr].Constraints = localXDocument.Root.Descendants("Constraint" + Convert.ToString(localGpioNr)).First().Value;
             }
             else { EZGpio[localGpioNr].Constraints = "0"; }
         }
@@ -832,7 +832,7 @@ namespace FreqEZ_Band_Decoder
                         int subbtnLocationX = 2;
                         int subbtnSizeWidth = 35;
                         int subbtnSizeHeight = 23;
-                        int subbtnLocationY = 30 + (Convert.ToInt32(loopGpioNr) - ((loopRPiNr - 1) * 16)) * 21;
+                        int subbtnLocationY = 30 + (loopGpioNr - ((loopRPiNr - 1) * 16)) * 21;
 
                         this.arrBtnEz[loopGpioNr] = new Button();
                         this.arrGbEz[loopRPiNr].Controls.Add(this.arrBtnEz[loopGpioNr]);
@@ -856,7 +856,7 @@ namespace FreqEZ_Band_Decoder
                         int subbtnLocationX = 40;
                         int subbtnSizeWidth = 77;
                         int subbtnSizeHeight = 15;
-                        int subbtnLocationY = 33 + (Convert.ToInt32(loopGpioNr) - ((loopRPiNr - 1) * 16)) * 21;
+                        int subbtnLocationY = 33 + (loopGpioNr - ((loopRPiNr - 1) * 16)) * 21;
 
                         this.arrTbEz[loopGpioNr] = new TextBox();
                         this.arrTbEz[loopGpioNr].Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
@@ -1242,7 +1242,7 @@ namespace FreqEZ_Band_Decoder
                                 currentRPiInfo.Update(incomingInfo);
                             }));
 
-                            thisRPiNr = Convert.ToByte(incomingInfo.RPiNr);
+                            thisRPiNr = incomingInfo.RPiNr;
 
                             // And update the variables to keep track of the current status info
                             EZRPi[incomingInfo.RPiNr].RPiNetName = incomingInfo.RPiNetName;
@@ -1488,7 +1488,7 @@ namespace FreqEZ_Band_Decoder
                             {
                                 rtbEZPackets.Invoke(new MethodInvoker(() =>
                                 {
-                                    rtbEZPackets.Text = "\r" + DateTime.UtcNow.ToString("HH:mm:ss.fff") + "  Received Result Buffer: \r\n" + Convert.ToString(Encoding.UTF8.GetString(receivedResults.Buffer)) +
+                                    rtbEZPackets.Text = "\r" + DateTime.UtcNow.ToString("HH:mm:ss.fff") + "  Received Result Buffer: \r\n" + Encoding.UTF8.GetString(receivedResults.Buffer) +
                                     "\r\n\r\n  XML Packet Parse Error Message: \r\n" + eXml.ToString() + "\r\n\r\n  Local EndPoint Message: \r\n" + EZWinClient.Client.LocalEndPoint.ToString() + "\r\n\r\n" + rtbEZPackets.Text;
                                 }));
                                 EZWin.LogPacketData = "";
@@ -1736,7 +1736,7 @@ namespace FreqEZ_Band_Decoder
 
                 if (tmpStrXmlSettingsConfigData.Contains("<MANUALPLUSSource>") && tmpStrXmlSettingsConfigData.Contains("<Manual" + localGpioNr.ToString() + ">") && tmpStrXmlSettingsConfigData.Contains("</Manual" + localGpioNr.ToString() + ">"))
                 {
-                    tempOutputNr = (string)XElement.Parse(tmpStrXmlSettingsConfigData).Descendants("Manual" + localGpioNr.ToString()).First().Value;
+                    tempOutputNr = XElement.Parse(tmpStrXmlSettingsConfigData).Descendants("Manual" + localGpioNr.ToString()).First().Value;
                     if (tempOutputNr == null | tempOutputNr == "")
                     {
                         tempOutputNr = Convert.ToString(localGpioNr);
@@ -2738,7 +2738,7 @@ namespace FreqEZ_Band_Decoder
             byte rpiNr = Convert.ToByte(((gpioNr - 1) / 16) + 1);
 
             // Adjust - this is 1 -> 16, not 17 or 33 or 49, for RPi #2, #3, and #4 windows....
-            int tmpOutputNr = gpioNr - ((Convert.ToInt32(rpiNr) - 1) * 16);
+            int tmpOutputNr = gpioNr - ((rpiNr - 1) * 16);
 
             // Process the click
             OnUpdateFromMouseClickSource(rpiNr, tmpOutputNr);
@@ -2779,15 +2779,15 @@ namespace FreqEZ_Band_Decoder
             for (int loopGpio = 1; loopGpio <= 64; loopGpio++)
             {
                 string tmpAttributeString = "Status" + Convert.ToString(loopGpio);
-                gSettingsXDocument.Root.Descendants(tmpAttributeString).First().Value = Convert.ToString(arrBtnEz[loopGpio].Text);
+                gSettingsXDocument.Root.Descendants(tmpAttributeString).First().Value = arrBtnEz[loopGpio].Text;
                 string tmpAttribute = "Label" + Convert.ToString(loopGpio);
-                gSettingsXDocument.Root.Descendants(tmpAttribute).First().Value = Convert.ToString(arrTbEz[loopGpio].Text);
+                gSettingsXDocument.Root.Descendants(tmpAttribute).First().Value = arrTbEz[loopGpio].Text;
             }
             // And similarly save RPi Controller Source and console Size and Location
-            gSettingsXDocument.Root.Descendants("RPi1Source").First().Value = Convert.ToString(arrBtnAuto[1].Text);
-            gSettingsXDocument.Root.Descendants("RPi2Source").First().Value = Convert.ToString(arrBtnAuto[2].Text);
-            gSettingsXDocument.Root.Descendants("RPi3Source").First().Value = Convert.ToString(arrBtnAuto[3].Text);
-            gSettingsXDocument.Root.Descendants("RPi4Source").First().Value = Convert.ToString(arrBtnAuto[4].Text);
+            gSettingsXDocument.Root.Descendants("RPi1Source").First().Value = arrBtnAuto[1].Text;
+            gSettingsXDocument.Root.Descendants("RPi2Source").First().Value = arrBtnAuto[2].Text;
+            gSettingsXDocument.Root.Descendants("RPi3Source").First().Value = arrBtnAuto[3].Text;
+            gSettingsXDocument.Root.Descendants("RPi4Source").First().Value = arrBtnAuto[4].Text;
             gSettingsXDocument.Root.Descendants("CSize").First().Value = Convert.ToString(this.Size);
             gSettingsXDocument.Root.Descendants("CLocation").First().Value = Convert.ToString(this.Location);
 
@@ -3017,7 +3017,7 @@ namespace FreqEZ_Band_Decoder
             // Prevent UI lag - keep only the newest half of the maximum length
             if (rtbEZPackets.Text.Length > (rtbEZPackets.MaxLength - 1000))
             {
-                rtbEZPackets.Text = rtbEZPackets.Text.Substring(0, Convert.ToInt32(rtbEZPackets.MaxLength / 2));
+                rtbEZPackets.Text = rtbEZPackets.Text.Substring(0, rtbEZPackets.MaxLength / 2);
             }
         }
     }

@@ -86,29 +86,29 @@ namespace FreqEZ_Band_Decoder
             ConsoleNetName = Environment.MachineName;
 
             if (LocalXDocument.ToString().IndexOf("CLocation") > 0)
-                CLocation = (string)LocalXDocument.Root.Element("FreqEZConsole").Element("CLocation").Value;
+                CLocation = LocalXDocument.Root.Element("FreqEZConsole").Element("CLocation").Value;
 
             if (LocalXDocument.ToString().IndexOf("IsTopMost") > 0)
                 IsTopMost = Convert.ToBoolean(LocalXDocument.Root.Element("FreqEZConsole").Element("IsTopMost").Value);
 
             if (LocalXDocument.ToString().IndexOf("CSize") > 0)
-                CSize = (string)LocalXDocument.Root.Element("FreqEZConsole").Element("CSize").Value;
+                CSize = LocalXDocument.Root.Element("FreqEZConsole").Element("CSize").Value;
 
             // FreqEZ Setup
             if (LocalXDocument.ToString().IndexOf("SLocation") > 0)
-                SLocation = (string)LocalXDocument.Root.Element("FreqEZSetup").Element("SLocation").Value;
+                SLocation = LocalXDocument.Root.Element("FreqEZSetup").Element("SLocation").Value;
 
             if (LocalXDocument.ToString().IndexOf("SSize") > 0)
-                SSize = (string)LocalXDocument.Root.Element("FreqEZSetup").Element("SSize").Value;
+                SSize = LocalXDocument.Root.Element("FreqEZSetup").Element("SSize").Value;
 
             if (LocalXDocument.ToString().IndexOf("EZIPPort") > 0)
-                IPPort = (string)LocalXDocument.Root.Element("FreqEZSetup").Element("EZIPPort").Value;
+                IPPort = LocalXDocument.Root.Element("FreqEZSetup").Element("EZIPPort").Value;
 
             if (LocalXDocument.ToString().IndexOf("OnConsoleClose") > 0)
-                OnConsoleClose = (string)LocalXDocument.Root.Element("FreqEZSetup").Element("OnConsoleClose").Value;
+                OnConsoleClose = LocalXDocument.Root.Element("FreqEZSetup").Element("OnConsoleClose").Value;
 
             if (LocalXDocument.ToString().IndexOf("ConsoleDisconnect") > 0)
-                ConsoleDisconnect = (string)LocalXDocument.Root.Element("FreqEZSetup").Element("ConsoleDisconnect").Value;
+                ConsoleDisconnect = LocalXDocument.Root.Element("FreqEZSetup").Element("ConsoleDisconnect").Value;
 
             if (LocalXDocument.ToString().IndexOf("EZSource") > 0)
                 Source = LocalXDocument.Root.Element("FreqEZSetup").Element("EZSource").Value;
@@ -117,7 +117,7 @@ namespace FreqEZ_Band_Decoder
                 EZShowPackets = Convert.ToBoolean(LocalXDocument.Root.Element("FreqEZSetup").Element("EZShowPackets").Value);
 
             if (LocalXDocument.ToString().IndexOf("SingleOpProfile") > 0)
-                SingleOpProfile = (string)LocalXDocument.Root.Element("FreqEZSetup").Element("SingleOpProfile").Value;
+                SingleOpProfile = LocalXDocument.Root.Element("FreqEZSetup").Element("SingleOpProfile").Value;
 
             if (LocalXDocument.ToString().IndexOf("EZIsSlave") > 0)
                 IsSlave = Convert.ToBoolean(LocalXDocument.Root.Element("FreqEZSetup").Element("EZIsSlave").Value);
@@ -141,14 +141,14 @@ namespace FreqEZ_Band_Decoder
             const int NUMBERB = 16;
             const int NUMBERM = 65;
 
-            for (int i = (int)1; i < NUMBERF; i++)
+            for (int i = 1; i < NUMBERF; i++)
             {
                 // FREQ List
                 if (Convert.ToString(LocalXDocument).IndexOf("<FREQSource>") > 0 &&
                     Convert.ToString(LocalXDocument).IndexOf("<FREQ" + Convert.ToString(i) + ">") > 0 &&
                     LocalXDocument.Root.Element("FREQSource").Element("FREQ" + Convert.ToString(i)) != null)
                 {
-                    FREQ[i] = (string)LocalXDocument.Root.Element("FREQSource").Element("FREQ" + Convert.ToString(i)).Value;
+                    FREQ[i] = LocalXDocument.Root.Element("FREQSource").Element("FREQ" + Convert.ToString(i)).Value;
 
                     FREQ[i] = FREQ[i].Replace(" ", "");
                     FREQ[i] = FREQ[i].Replace(",,", "");
@@ -167,7 +167,7 @@ namespace FreqEZ_Band_Decoder
                     Convert.ToString(LocalXDocument).IndexOf("<FREQ" + Convert.ToString(i) + ">") > 0 &&
                     LocalXDocument.Root.Element("FREQ2Source").Element("FREQ" + Convert.ToString(i)) != null)
                 {
-                    FREQ2[i] = (string)LocalXDocument.Root.Element("FREQ2Source").Element("FREQ" + Convert.ToString(i)).Value;
+                    FREQ2[i] = LocalXDocument.Root.Element("FREQ2Source").Element("FREQ" + Convert.ToString(i)).Value;
                     FREQ2[i] = FREQ2[i].Replace(" ", "");
                     FREQ2[i] = FREQ2[i].Replace(",,", "");
                     if (FREQ2[i].IndexOf("-") > 0 & FREQ2[i].IndexOf(",") > 0)
@@ -182,14 +182,14 @@ namespace FreqEZ_Band_Decoder
                 else
                     FREQ2[i] = "";
             }
-            for (int i = (int)0; i < NUMBERN; i++)
+            for (int i = 0; i < NUMBERN; i++)
             {
                 // N1MM List
                 if (Convert.ToString(LocalXDocument).IndexOf("<N1MMSource>") > 0 &&
                     Convert.ToString(LocalXDocument).IndexOf("<N1MM" + Convert.ToString(i) + ">") > 0 &&
                     LocalXDocument.Root.Element("N1MMSource").Element("N1MM" + Convert.ToString(i)) != null)
                 {
-                    N1MMOuts[i] = (string)LocalXDocument.Root.Element("N1MMSource").Element("N1MM" + Convert.ToString(i)).Value;
+                    N1MMOuts[i] = LocalXDocument.Root.Element("N1MMSource").Element("N1MM" + Convert.ToString(i)).Value;
                     N1MMOuts[i] = N1MMOuts[i].Replace(" ", "");
                     N1MMOuts[i] = N1MMOuts[i].Replace(",,", "");
                 }
@@ -199,7 +199,7 @@ namespace FreqEZ_Band_Decoder
                     Convert.ToString(LocalXDocument).IndexOf("<N1MM" + Convert.ToString(i) + ">") > 0 &&
                     LocalXDocument.Root.Element("N1MM2Source").Element("N1MM" + Convert.ToString(i)) != null)
                 {
-                    N1MM2Outs[i] = (string)LocalXDocument.Root.Element("N1MM2Source").Element("N1MM" + Convert.ToString(i)).Value;
+                    N1MM2Outs[i] = LocalXDocument.Root.Element("N1MM2Source").Element("N1MM" + Convert.ToString(i)).Value;
                     N1MM2Outs[i] = N1MM2Outs[i].Replace(" ", "");
                     N1MM2Outs[i] = N1MM2Outs[i].Replace(",,", "");
                 }
@@ -207,13 +207,13 @@ namespace FreqEZ_Band_Decoder
                     N1MM2Outs[i] = "";
             }
             // BCD List
-            for (int i = (int)0; i < NUMBERB; i++)
+            for (int i = 0; i < NUMBERB; i++)
             {
                 if (Convert.ToString(LocalXDocument).IndexOf("<BCDSource>") > 0 &&
                     Convert.ToString(LocalXDocument).IndexOf("<BCD" + Convert.ToString(i) + ">") > 0 &&
                     LocalXDocument.Root.Element("BCDSource").Element("BCD" + Convert.ToString(i)) != null)
                 {
-                    BCDOuts[i] = (string)LocalXDocument.Root.Element("BCDSource").Element("BCD" + Convert.ToString(i)).Value;
+                    BCDOuts[i] = LocalXDocument.Root.Element("BCDSource").Element("BCD" + Convert.ToString(i)).Value;
                     BCDOuts[i] = BCDOuts[i].Replace(" ", "");
                     BCDOuts[i] = BCDOuts[i].Replace(",,", "");
                 }
@@ -223,14 +223,14 @@ namespace FreqEZ_Band_Decoder
                     Convert.ToString(LocalXDocument).IndexOf("<BCD" + Convert.ToString(i) + ">") > 0 &&
                     LocalXDocument.Root.Element("BCD2Source").Element("BCD" + Convert.ToString(i)) != null)
                 {
-                    BCD2Outs[i] = (string)LocalXDocument.Root.Element("BCD2Source").Element("BCD" + Convert.ToString(i)).Value;
+                    BCD2Outs[i] = LocalXDocument.Root.Element("BCD2Source").Element("BCD" + Convert.ToString(i)).Value;
                     BCD2Outs[i] = BCD2Outs[i].Replace(" ", "");
                     BCD2Outs[i] = BCD2Outs[i].Replace(",,", "");
                 }
                 else
                     BCD2Outs[i] = "";
             }
-            for (int i = (int)0; i < NUMBERM; i++)
+            for (int i = 0; i < NUMBERM; i++)
             { ManualModeList[i] = i.ToString(); }
 
             IsTx = false;
