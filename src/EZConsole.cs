@@ -62,9 +62,6 @@ namespace FreqEZ_Band_Decoder
 
         public EZConsole()
         {
-            // Gets the EZWindows.exe name
-            string tmpExeFilePath = AppDomain.CurrentDomain.FriendlyName;
-
             // Set up the keep-alive and no-response timers
             TimerRPiKeepAlive.Elapsed += TimerRPiKeepAlive_Tick;
             TimerRPiKeepAlive.AutoReset = true;
@@ -999,8 +996,6 @@ namespace FreqEZ_Band_Decoder
             isEZConsoleFormShown = true;
 
             // HIDE the RPi group boxes that are not enabled
-            Control testControl = (Control)sender;
-
             for (int loopRPiNr = 1; loopRPiNr <= 4; loopRPiNr++)
             {
                 if (!arrGbEz[loopRPiNr].Visible)
@@ -1643,10 +1638,9 @@ namespace FreqEZ_Band_Decoder
                 //  Empty antenna lists are not allowed
                 else if (currentRadioInfo.RadioNr == 1 & EZWin.AntennaListR1.Count() == 0)
                 {
-                    String tmpSource = EZWin.Source;
                     Form f = new Form { TopMost = true };
                     MessageBox.Show(f, "No antennas are Assigned for Radio #" + currentRadioInfo.RadioNr.ToString() + " to this band/frequency (" + currentRadioInfo.TXFreq.ToString() +
-                        ") in the >Config definitions (FreqEZConfig.XML file). Make corrections to the <..." + "Source></..." + "Source> section of your >Config and restart FreqEZ.", "ERROR! " + tmpSource +
+                        ") in the >Config definitions (FreqEZConfig.XML file). Make corrections to the <..." + "Source></..." + "Source> section of your >Config and restart FreqEZ.", "ERROR! " + EZWin.Source +
                         " Radio #" + currentRadioInfo.RadioNr.ToString() + " Configuration", MessageBoxButtons.OK);
                     f.Close(); System.Threading.Thread.Sleep(3000); return;
                 }
