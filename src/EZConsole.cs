@@ -1028,20 +1028,20 @@ namespace FreqEZ_Band_Decoder
                 int numberOfEnabledRPiRows = 0;
 
                 // Write the size and location settings...
-                Control CRelease = (Control)sender;
+                Control resizedControl = (Control)sender;
 
                 // Write the CSize setting.
                 gSettingsXDocument.Root.Descendants("CSize").First().Value = Convert.ToString(this.Size);
 
                 // Move the console buttons according to the form width
-                if (CRelease.Size.Width > 210)
+                if (resizedControl.Size.Width > 210)
                 {
-                    BtnToSetup.Location = new Point(CRelease.Size.Width - 100, 6);
-                    lblToSetup.Location = new Point(CRelease.Size.Width - 103, 38);
-                    lblHelp.Location = new Point(CRelease.Size.Width - 70, 38);
-                    BtnHelp.Location = new Point(CRelease.Size.Width - 70, 7);
+                    BtnToSetup.Location = new Point(resizedControl.Size.Width - 100, 6);
+                    lblToSetup.Location = new Point(resizedControl.Size.Width - 103, 38);
+                    lblHelp.Location = new Point(resizedControl.Size.Width - 70, 38);
+                    BtnHelp.Location = new Point(resizedControl.Size.Width - 70, 7);
                 }
-                else if (EZWin.SingleOpProfile == "SO1O" & CRelease.Size.Width < 190)
+                else if (EZWin.SingleOpProfile == "SO1O" & resizedControl.Size.Width < 190)
                 {
                     BtnToSetup.Location = new Point(80, 6);
                     lblToSetup.Location = new Point(77, 38);
@@ -1056,8 +1056,8 @@ namespace FreqEZ_Band_Decoder
                     BtnHelp.Location = new Point(140, 7);
                 }
 
-                rtbEZPackets.Height = CRelease.Size.Height - 110;
-                grpBoxConsole.Width = CRelease.Size.Width - 30;
+                rtbEZPackets.Height = resizedControl.Size.Height - 110;
+                grpBoxConsole.Width = resizedControl.Size.Width - 30;
 
                 // how many RPi Group Boxes are enabled: is it more than 3
                 for (int loopRPiNr = 1; loopRPiNr <= 4; loopRPiNr++)
@@ -1065,7 +1065,7 @@ namespace FreqEZ_Band_Decoder
                     if (arrGbEz[loopRPiNr].Visible)
                     {
                         numberOfEnabledRPiGroups++;
-                        if (CRelease.Size.Height <= 520)
+                        if (resizedControl.Size.Height <= 520)
                             numberOfEnabledRPiRows++;
                         else if (numberOfEnabledRPiGroups < 3)
                             numberOfEnabledRPiRows = 1;
@@ -1081,7 +1081,7 @@ namespace FreqEZ_Band_Decoder
                         visibleGroupNr++;
 
                         // A tall form renders the group boxes in two rows
-                        if (CRelease.Size.Height > 520)
+                        if (resizedControl.Size.Height > 520)
                         {
                             switch (visibleGroupNr)
                             {
@@ -1111,7 +1111,7 @@ namespace FreqEZ_Band_Decoder
                 }
                 //    set packet text box
                 rtbEZPackets.Location = new Point(numberOfEnabledRPiRows * (groupOffsetX + groupSizeWidth) + groupOffsetX, groupLocationY);
-                rtbEZPackets.Width = CRelease.Size.Width - numberOfEnabledRPiRows * (groupSizeWidth + groupOffsetX) - 30;
+                rtbEZPackets.Width = resizedControl.Size.Width - numberOfEnabledRPiRows * (groupSizeWidth + groupOffsetX) - 30;
             }
         }
 
@@ -2371,10 +2371,10 @@ namespace FreqEZ_Band_Decoder
                     }
 
                     // Verify the state of each output...
-                    for (int loopLoNr = 1; loopLoNr <= 16; loopLoNr++)
+                    for (int loopRelayNr = 1; loopRelayNr <= 16; loopRelayNr++)
                     {
                         // This is the GpioOutput(s) of interest in the UI
-                        int outputNr = loopLoNr + ((thisRPiNr - 1) * 16);
+                        int outputNr = loopRelayNr + ((thisRPiNr - 1) * 16);
 
                         // First, check the Macro State and if so, show this button at its Label-Defined State...
                         if (EZGpio[outputNr].IsAMacro)
