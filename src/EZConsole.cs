@@ -1193,8 +1193,6 @@ namespace FreqEZ_Band_Decoder
                             using (UdpClient clientForSettings = new UdpClient())
                             {
                                 clientForSettings.Send(sendBytes, sendBytes.Length, EZRPi[loopRPiNr].IPAddress, Convert.ToInt32(EZRPi[loopRPiNr].IPPort));
-                                clientForSettings.Close();
-                                clientForSettings.Dispose();
                             }
                         }
                     }
@@ -2212,8 +2210,6 @@ namespace FreqEZ_Band_Decoder
                     using (UdpClient clientForSettings = new UdpClient())
                     {
                         clientForSettings.Send(sendBytes, sendBytes.Length, EZRPi[loopRPiNr].IPAddress, Convert.ToInt32(EZRPi[loopRPiNr].IPPort));
-                        clientForSettings.Close();
-                        clientForSettings.Dispose();
                     }
 
                     // Update the console based on the sent packet
